@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace DataProcCommon.Converters.Common
@@ -139,6 +140,10 @@ namespace DataProcCommon.Converters.Common
 	public static partial class LikeWifiSensJsonDecoderHelper
 	{
 		private const string PROPNAME_JSON_TYPE = "JsonType";
+		/// <summary>
+		/// ISO 8601 with the offset required; the fraction of a second may be left out.
+		/// </summary>
+		private static readonly string[] DATETIME_FORMATS = { "yyyy-MM-dd'T'HH:mm:ss.FFFFFFFzzz", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF'Z'" };
 
 
 		static LikeWifiSensJsonDecoderHelper()
@@ -236,7 +241,13 @@ namespace DataProcCommon.Converters.Common
 		}
 
 
-		public static uint ParseUint(JObject jObject, string propName, uint minVal, uint maxVal, string path = "")
+		public static int ParseIntFromToken(JToken input, int minVal, int maxVal, string tokenName, string path = "")
+		{
+			return (int)ParseLongFromToken(input, minVal, maxVal, tokenName, path);
+		}
+
+
+		public static uint ParseUint(JObject jObject, string propName, uint minVal = 0, uint maxVal = uint.MaxValue, string path = "")
 		{
 			if (!jObject.ContainsKey(propName)) {
 				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.PROP_NOT_FOUND, propName, path);
@@ -248,6 +259,29 @@ namespace DataProcCommon.Converters.Common
 		public static uint ParseUintFromArray(JArray array, int idx, uint minVal, uint maxVal, string path = "")
 		{
 			return ParseUintFromToken(array[idx], minVal, maxVal, $"AtIndex({idx})", path: path);
+		}
+
+
+		public static uint ParseUintFromToken(JToken input, uint minVal, uint maxVal, string tokenName, string path = "")
+		{
+			return (uint)ParseLongFromToken(input, minVal, maxVal, tokenName, path);
+		}
+
+
+		/// <summary>
+		/// A JSON null or a float is not an integer token. The value is read as long, so one check
+		/// serves both the int and the uint bounds; both bounds are inclusive.
+		/// </summary>
+		private static long ParseLongFromToken(JToken input, long minVal, long maxVal, string tokenName, string path)
+		{
+			if (input == null || input.Type != JTokenType.Integer) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.IS_NOT_INT, tokenName, path);
+			}
+			long value = input.Value<long>();
+			if (value < minVal || value > maxVal) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.INT_OUT_OF_BOUNDS, tokenName, path, message: $"Value: {value}");
+			}
+			return value;
 		}
 
 
@@ -277,6 +311,38 @@ namespace DataProcCommon.Converters.Common
 		public static string ParseStringFromArray(JArray array, int idx, ushort minLen, ushort maxLen, string path = "")
 		{
 			return ParseStringFromToken(array[idx], minLen, maxLen, $"AtIndex({idx})", path: path);
+		}
+
+
+		/// <summary>
+		/// Both length bounds are inclusive.
+		/// </summary>
+		public static string ParseStringFromToken(JToken input, ushort minLen, ushort maxLen, string tokenName, string path = "")
+		{
+			if (input == null || input.Type != JTokenType.String) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.IS_NOT_STRING, tokenName, path);
+			}
+			string value = input.Value<string>();
+			if (value.Length < minLen || value.Length > maxLen) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.STRING_OUT_OF_BOUNDS, tokenName, path, message: $"String length: {value.Length}");
+			}
+			return value;
+		}
+
+
+		/// <summary>
+		/// Reads a time that carries its offset, e.g. "2024-03-05T14:30:00+01:00" or
+		/// "2024-03-05T13:30:00Z". It is returned in UTC, and timeZone gets the offset in minutes
+		/// (60 for the first example).
+		/// </summary>
+		public static DateTime ParseDatetime(JObject jObject, string propName, out int timeZone, string path = "")
+		{
+			string text = ParseString(jObject, propName, 0, ushort.MaxValue, path: path);
+			if (!DateTimeOffset.TryParseExact(text, DATETIME_FORMATS, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out DateTimeOffset time)) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.IS_NOT_DATE, propName, path, message: "datetime string: " + text);
+			}
+			timeZone = (int)time.Offset.TotalMinutes;
+			return time.UtcDateTime;
 		}
 
 

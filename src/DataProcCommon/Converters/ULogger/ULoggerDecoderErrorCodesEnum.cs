@@ -1,6 +1,4 @@
 using Comet.Utils.ConvertUtils;
-using Convertors;
-using Convertors.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

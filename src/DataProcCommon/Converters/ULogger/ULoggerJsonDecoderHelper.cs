@@ -34,6 +34,44 @@ namespace DataProcCommon.Converters.ULogger
         /// <summary>
         /// neprijme null .. ale musi byt null (json null=anulovani)
         /// </summary>
+        public static int ParseInt(JToken input, int minVal, int maxVal, int i0 = -1, int i1 = -1, int i2 = -1, int i3 = -1)
+        {
+            // A JSON null or a float is not an integer token.
+            if (input == null || input.Type != JTokenType.Integer)
+            {
+                throw new ULoggerJsonParseException("", ULoggerDecoderErrorCodesEnum.ERROR_CODE_IS_NOT_INT, i0, i1, i2, i3);
+            }
+            // Read as long, so a value past the int range still ends as out of bounds. Both
+            // bounds are inclusive.
+            long value = input.Value<long>();
+            if (value < minVal || value > maxVal)
+            {
+                throw new ULoggerJsonParseException("", ULoggerDecoderErrorCodesEnum.ERROR_CODE_INT_OUT_OF_BOUNDS, i0, i1, i2, i3);
+            }
+            return (int)value;
+        }
+
+        /// <summary>
+        /// neprijme null .. ale musi byt null (json null=anulovani)
+        /// </summary>
+        public static string ParseString(JToken input, ushort minLen, ushort maxLen, int i0 = -1, int i1 = -1, int i2 = -1, int i3 = -1)
+        {
+            if (input == null || input.Type != JTokenType.String)
+            {
+                throw new ULoggerJsonParseException("", ULoggerDecoderErrorCodesEnum.ERROR_CODE_IS_NOT_STRING, i0, i1, i2, i3);
+            }
+            var str = input.Value<string>();
+            // Both bounds are inclusive.
+            if (str.Length < minLen || str.Length > maxLen)
+            {
+                throw new ULoggerJsonParseException("", ULoggerDecoderErrorCodesEnum.ERROR_CODE_STRING_OUT_OF_BOUNDS, i0, i1, i2, i3);
+            }
+            return str;
+        }
+
+        /// <summary>
+        /// neprijme null .. ale musi byt null (json null=anulovani)
+        /// </summary>
         public static bool ParseBool(JToken input, int i0 = -1, int i1 = -1, int i2 = -1, int i3 = -1)
         {
             // Only 0 and 1 are accepted. Any other number fails the range check inside ParseInt.

@@ -1,14 +1,9 @@
-using Convertors.Common;
-using HWSensDrawData;
-using HWSensDrawData.TransferObj;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvdaBex.Model.Message;
-using WifiSensJSONConvertor;
-using WifiSensJSONConvertorDV;
 
 namespace DataProcCommon.Converters.ULogger
 {

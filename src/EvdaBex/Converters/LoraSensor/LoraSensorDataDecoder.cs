@@ -2,8 +2,9 @@ using System;
 using Comet.Utils.ConvertUtils;
 using System.Collections.Generic;
 using System.Linq;
-using UriahCommon.Consts;
+using EvranixCommon.Consts;
 using EvdaBex.Model.Message;
+using static EvdaBex.Model.Message.LoraSensorMessage;
 
 namespace EvdaBex.Converters.LoraSensor
 {

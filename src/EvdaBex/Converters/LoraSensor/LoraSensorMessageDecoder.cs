@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using EvranixCommon.Helpers;
-using EvdaBex.Exceptions;
 using EvdaBex.Model.Message;
 using EvdaBex.Model.RawMessage;
 using EvranixCommon.Consts;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Common.NetStandard.Utils.DateTimeUtils;
 using Newtonsoft.Json;
-using UriahCommon.Consts;
+using EvranixCommon.Consts;
 using EvdaBex.Model.Message;
 using EvdaBex.Model.RawMessage;
 using static EvdaBex.Model.Message.LoraSensorMessage;

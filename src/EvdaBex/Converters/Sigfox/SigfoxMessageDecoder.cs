@@ -2,7 +2,6 @@ using Comet.Utils.ConvertUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvranixCommon.Enums;
 using EvranixCommon.Helpers;
 using EvdaBex.Model;
 using EvdaBex.Model.Message;
@@ -260,9 +259,13 @@ namespace EvdaBex.Converters.Sigfox
             }
         }
 
-        public static SigfoxRawMessage EncodeMsgUp1(SigfoxMessage decMsg)
+        /// <summary>
+        /// Builds the raw message and the 4-byte header that MsgUp 1 and 2 share, and checks the
+        /// channels against the layout of Kind, which it returns.
+        /// </summary>
+        private static DevSpec EncodeHeader(SigfoxMessage decMsg, out SigfoxRawMessage msg, out byte[] data)
         {
-            SigfoxRawMessage msg = new SigfoxRawMessage()
+            msg = new SigfoxRawMessage()
             {
                 Source = "SigFox",
                 SigfoxId = decMsg.SigfoxId,
@@ -272,7 +275,7 @@ namespace EvdaBex.Converters.Sigfox
             };
 
             //make data
-            byte[] data = new byte[4];
+            data = new byte[4];
             // data starts zeroed, so these clear-and-set steps simply pack FrmCnt and MsgUp into
             // byte 0.
             data[0] = (byte)((data[0] & (0b1111_1000)) | (decMsg.FrmCnt & 0b0000_0111)); //clear FrmCnt and set it "or" value FrmCnt
@@ -299,6 +302,13 @@ namespace EvdaBex.Converters.Sigfox
             //all chNum must exist in devSpec
             if (decMsg.Channels.Where(ch => !devSpec.ChSpecs.Any(chSpec => chSpec.ChNum == ch.ChNum)).Any())
                 throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} According to Kind not supported ChNum found in Channels.");
+
+            return devSpec;
+        }
+
+        public static SigfoxRawMessage EncodeMsgUp1(SigfoxMessage decMsg)
+        {
+            DevSpec devSpec = EncodeHeader(decMsg, out SigfoxRawMessage msg, out byte[] data);
 
             // Values are appended in the layout's channel order, which must match the decoder's
             // packing order.
@@ -330,39 +340,7 @@ namespace EvdaBex.Converters.Sigfox
                         chDataBytes[1] = (byte)((chDataBytes[1] & (0b1111_0000)) | (chVal.BinDesc0Index & 0b0000_1111));
                     }
                     else //si int16
-                    {
-                        short smallValue;
-                        if (chVal.Error)
-                        {
-                            int enumValue = (int)Math.Round(chVal.Value); //rounded value not supported by "(int)"-conversion, should check error values
-                            if (enumValue < 1 || enumValue > 16)
-                                throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog and error but value out of range 1..16 ({enumValue}).");
-                            // Error number n encodes as -32769 + n, the inverse of the decoder: 1
-                            // gives 0x8000.
-                            smallValue = (short)((-32768 - 1) + enumValue); //first is error value!
-                        }
-                        else
-                        {
-                            int intValue = (int)Math.Round(chVal.Value * chSpec.Koef);
-                            if (chSpec.IsPress && decMsg.IsSeaLevelPress)
-                            {
-                                if (intValue < 0)
-                                    throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog, press and IsSeaLevel, but is less then zero ({chVal.Value})");
-                                // Sea-level pressure is sent negated, matching the sign flag used
-                                // by the decoder.
-                                intValue = -intValue;
-                            }
-
-                            // The lower bound keeps ordinary values out of the error range used by
-                            // the decoder.
-                            if (intValue < -32752 || intValue > short.MaxValue)
-                                throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog its raw value is out of range ({intValue}).");
-                            smallValue = (short)intValue;
-                        }
-
-                        chDataBytes[0] = (byte)(smallValue >> 8);
-                        chDataBytes[1] = (byte)(smallValue);
-                    }
+                        chDataBytes = EncodeShortValue(chVal, chSpec.Koef, chSpec.IsPress && decMsg.IsSeaLevelPress);
 
                     append(ref data, chDataBytes);
                 }
@@ -371,6 +349,99 @@ namespace EvdaBex.Converters.Sigfox
             msg.Data = Comet.Utils.ConvertUtils.Hexa.ByteArrayToString(data);
             return msg;
         }  
+
+        /// <summary>
+        /// Inverse of DecodeMsgUp2: input 1 carries channel 4 when channel 4 is enabled (bit 4 of
+        /// byte 1), else channel 1; the inputs follow in INPUT_CH_SPECS order.
+        /// </summary>
+        public static SigfoxRawMessage EncodeMsgUp2(SigfoxMessage decMsg)
+        {
+            DevSpec devSpec = EncodeHeader(decMsg, out SigfoxRawMessage msg, out byte[] data);
+            if (!devSpec.IsMsgUp2Type)
+                throw new NotSupportedException($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} MsgUp=2 but incorrect kind: {decMsg.Kind}");
+
+            bool isCnt2Vlts_193 = decMsg.Channels.Any(ch => ch.ChNum == 4 && ch.Enabled);
+            if (isCnt2Vlts_193 && decMsg.Channels.Any(ch => ch.ChNum == 1 && ch.Enabled))
+                throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channels 1 and 4 share input 1, only one of them can be enabled.");
+            setBit(ref data[1], 4, isCnt2Vlts_193);
+
+            foreach (var inputChSpec in INPUT_CH_SPECS)
+            {
+                byte srcChNum = (inputChSpec.ChNum == 1 && isCnt2Vlts_193) ? (byte)4 : inputChSpec.ChNum;
+                SigfoxMessageChannel chVal = decMsg.Channels.FirstOrDefault(x => x.ChNum == srcChNum && x.Enabled); //null if not enabled
+
+                setBit(ref data[1], inputChSpec.ChNum - 1, chVal != null);
+                if (chVal == null)
+                    continue;
+                setBit(ref data[3], inputChSpec.ChNum - 1, chVal.A1);
+                setBit(ref data[3], (inputChSpec.ChNum - 1) + 4, chVal.A2);
+
+                byte[] chDataBytes;
+                if (inputChSpec.ByteLen == 3)
+                {
+                    chDataBytes = new byte[3];
+                    // The relative counter sends an error as its top bit alone.
+                    if (inputChSpec.ChNum == 2 && chVal.Error)
+                        chDataBytes[0] = 0b1000_0000;
+                    else
+                    {
+                        // 24-bit big-endian unsigned value; on input 2 the top bit is kept for the
+                        // error.
+                        int rawVal = (int)Math.Round(chVal.Value * inputChSpec.Koef);
+                        if (rawVal < 0 || rawVal >= (inputChSpec.ChNum == 2 ? 0x80_0000 : 0x100_0000))
+                            throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is counter its raw value is out of range ({rawVal}).");
+                        chDataBytes[0] = (byte)(rawVal >> 16);
+                        chDataBytes[1] = (byte)(rawVal >> 8);
+                        chDataBytes[2] = (byte)rawVal;
+                    }
+                }
+                else
+                    chDataBytes = EncodeShortValue(chVal, inputChSpec.Koef, false);
+
+                append(ref data, chDataBytes);
+            }
+
+            msg.Data = Comet.Utils.ConvertUtils.Hexa.ByteArrayToString(data);
+            return msg;
+        }
+
+        /// <summary>
+        /// Inverse of DecodeShortValue: big-endian signed 16-bit value times koef, or error number
+        /// 1..16 as 0x8000..0x800F; a sea-level pressure is sent negated.
+        /// </summary>
+        private static byte[] EncodeShortValue(SigfoxMessageChannel chVal, int koef, bool isSeaLevelPress)
+        {
+            short smallValue;
+            if (chVal.Error)
+            {
+                int enumValue = (int)Math.Round(chVal.Value); //rounded value not supported by "(int)"-conversion, should check error values
+                if (enumValue < 1 || enumValue > 16)
+                    throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog and error but value out of range 1..16 ({enumValue}).");
+                // Error number n encodes as -32769 + n, the inverse of the decoder: 1
+                // gives 0x8000.
+                smallValue = (short)((-32768 - 1) + enumValue); //first is error value!
+            }
+            else
+            {
+                int intValue = (int)Math.Round(chVal.Value * koef);
+                if (isSeaLevelPress)
+                {
+                    if (intValue < 0)
+                        throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog, press and IsSeaLevel, but is less then zero ({chVal.Value})");
+                    // Sea-level pressure is sent negated, matching the sign flag used
+                    // by the decoder.
+                    intValue = -intValue;
+                }
+
+                // The lower bound keeps ordinary values out of the error range used by
+                // the decoder.
+                if (intValue < -32752 || intValue > short.MaxValue)
+                    throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog its raw value is out of range ({intValue}).");
+                smallValue = (short)intValue;
+            }
+
+            return new byte[] { (byte)(smallValue >> 8), (byte)(smallValue) };
+        }
 
         #endregion ENCODE
 

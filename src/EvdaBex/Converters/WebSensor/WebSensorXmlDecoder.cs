@@ -60,7 +60,7 @@ namespace EvdaBex.Converters.WebSensor
             // Example: slot 3 reads bit 2 of each alarm mask.
             for (var index = 1; index <= 4; index++)
             {
-                if (!ver.Diag.HasChannel(1)) continue;
+                if (!ver.Diag.HasChannel(index)) continue;
                 double value;
                 switch (index)
                 {
