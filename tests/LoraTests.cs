@@ -50,6 +50,7 @@ namespace Tests
 
         [Theory]
         [InlineData("0D8783028583", "Device sent incomplete data according to enabled channels.")]
+        [InlineData("0D0181000000ABCD", "Device sent incomplete data according to enabled channels.")]
         [InlineData("0D87830285", "Device sent incomplete data.")]
         [InlineData("10878302858300D7", "Unknown MsgUp: 2")]
         [InlineData("0D87890285830000", "Unknown LoRa sensor kind: 9")]

@@ -39,6 +39,7 @@ namespace Tests
         [InlineData(UP1)]
         [InlineData(UP2)]
         [InlineData("0A010100800A")]    // analog device error 11
+        [InlineData("080403001192")]    // binary on with description indexes 18 and 17
         public void EncodeWritesBackWhatWasDecoded(string data)
         {
             Assert.Equal(data, SigfoxMessageDecoder.Encode(SigfoxMessageDecoder.DecodeData(data)).Data);

@@ -61,10 +61,12 @@ namespace Tests
             Assert.Equal(12345678, new ULoggerDataSampleJsonDecoder().ParseSN(json));
         }
 
-        [Fact]
-        public void EncoderOutputReadsBackWithItsDeviceError()
+        [Theory]
+        [InlineData("4")]       // zone set: local time and quarter hours go out
+        [InlineData("-128")]    // no zone set
+        public void EncoderOutputReadsBackWithItsDeviceError(string timezone)
         {
-            var msg = new ULoggerDataSampleJsonDecoder().Parse(With(V5, 9, "0"));
+            var msg = new ULoggerDataSampleJsonDecoder().Parse(With(V5, 9, timezone));
             var an = (ULoggerAnalogChannel)msg.Channels[0];
             an.IsValueCorrect = false;
             an.Value = 0;

@@ -169,7 +169,7 @@ namespace DataProcCommon.Converters.Common
 				// parsers see the exact text sent.
 				return JsonConvert.DeserializeObject<JObject>(data, new JsonSerializerSettings {
 					DateParseHandling = DateParseHandling.None
-				});
+				}) ?? throw new JsonSerializationException("The data hold no JSON object.");
 			}
 			catch (Exception ex) {
 				// Any deserialization failure is wrapped as JSON_DECODE_FAILED with no property or

@@ -33,8 +33,9 @@ namespace DataProcCommon.Converters.ULogger
                 msg.Sn,                                 // sn
                 msg.Desc,                               // desc
                 msg.Kind,                               // kind
-                EncDt(msg.Time),                        // datetime
-                msg.Timezone,                           // seltimezone
+                // Time goes out as local time and the zone in quarter hours, as the decoder reads them.
+                EncDt(msg.IsTimezoneSet ? msg.Time.AddMinutes(msg.Timezone) : msg.Time), // datetime
+                msg.IsTimezoneSet ? msg.Timezone / 15 : sbyte.MinValue, // seltimezone
                 msg.IntervalPowerMode,                  // selaccupowerinteval
                 msg.IntervalBatteryMode,                // selbateryinteval
                 EncBool(msg.RstOk),                     // resetok

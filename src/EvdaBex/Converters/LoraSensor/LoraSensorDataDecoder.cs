@@ -119,8 +119,8 @@ namespace EvdaBex.Converters.LoraSensor
 
                     //interpret x2 bytes as big-endian short value and decode it as result or error
                     int chDataOffset = 6 + issueResultIndex*2;
-                    // The last two bytes are reserved, so with eight bytes only offset 6 is valid.
-                    if (chDataOffset > data.Length - 2)//-2 for CRC
+                    // The value must end before the two CRC bytes, so ten bytes hold only offset 6.
+                    if (chDataOffset + 2 > data.Length - 2)//-2 for CRC
                     {
                         throw new Exception("Device sent incomplete data according to enabled channels.");
                     }

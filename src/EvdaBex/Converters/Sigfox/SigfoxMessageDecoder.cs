@@ -335,9 +335,8 @@ namespace EvdaBex.Converters.Sigfox
                         setBit(ref chDataBytes[1], 7, chVal.Value > 0.5);
 
                         //clear DescIndex alarms and set value
-                        chDataBytes[0] = (byte)((chDataBytes[0] & (0b1111_0000)) | (chVal.BinDesc1Index & 0b0000_1111));
-                        // Only 4 index bits are written here, while the decoder reads 5.
-                        chDataBytes[1] = (byte)((chDataBytes[1] & (0b1111_0000)) | (chVal.BinDesc0Index & 0b0000_1111));
+                        chDataBytes[0] = (byte)((chDataBytes[0] & (0b1110_0000)) | (chVal.BinDesc1Index & 0b0001_1111));
+                        chDataBytes[1] = (byte)((chDataBytes[1] & (0b1110_0000)) | (chVal.BinDesc0Index & 0b0001_1111));
                     }
                     else //si int16
                         chDataBytes = EncodeShortValue(chVal, chSpec.Koef, chSpec.IsPress && decMsg.IsSeaLevelPress);

@@ -57,7 +57,8 @@ namespace EvdaBex.Converters.WebSensor2
             {
                 // Date parsing is turned off so time strings stay as text and the time zone in
                 // them is not lost before the decoder reads it.
-                jsonObj = JsonConvert.DeserializeObject<JObject>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, });
+                jsonObj = JsonConvert.DeserializeObject<JObject>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, })
+                    ?? throw new JsonSerializationException("The data hold no JSON object.");
             }
             catch (Exception e)
             {

@@ -46,7 +46,8 @@ namespace EvdaBex.Converters.WifiSensor
                 // DateParseHandling.None keeps date-like strings as raw strings rather than
                 // letting Newtonsoft turn them into DateTime. Deserialization errors are rethrown
                 // as the decoder's own exception with JSON_DECODE_FAILED.
-                jObject = JsonConvert.DeserializeObject<JObject>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+                jObject = JsonConvert.DeserializeObject<JObject>(data, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })
+                    ?? throw new JsonSerializationException("The data hold no JSON object.");
             }
             catch (Exception ex)
             {
