@@ -25,7 +25,7 @@ namespace DataProcCommon.Converters.ULogger
             List<object> channs = new List<object>();
             List<object> j = new List<object>
             {
-                1,                                      // type
+                ULoggerDataSampleJsonDecoder.JSON_TYPE, // type
                 5,                                      // ver
                 msg.Rssi,                               // rssi
                 msg.OrderId,                            // orderId

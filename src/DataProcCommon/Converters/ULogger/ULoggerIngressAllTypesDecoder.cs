@@ -23,7 +23,7 @@ namespace DataProcCommon.Converters.ULogger
     public class ULoggerIngressAllTypesDecoder : ULoggerDataSampleJsonDecoderBase
     {
 
-        private static readonly HashSet<int> _validTypes = new HashSet<int>() { 1, 4, 3 };
+        private static readonly HashSet<int> _validTypes = new HashSet<int>() { ULoggerDataSampleJsonDecoder.JSON_TYPE, ULoggerLocationDataDecoder.JSON_TYPE, ULoggerSimIdDataDecoder.JSON_TYPE };
 
         protected override int ParseSNInternal(JToken jsonArr)
         {
@@ -41,11 +41,11 @@ namespace DataProcCommon.Converters.ULogger
         {
             switch (_jsonType)
             {
-                case 1:
+                case ULoggerDataSampleJsonDecoder.JSON_TYPE:
                     return ULoggerDataSampleJsonDecoder.CheckVersion(_jsonVer);
                 case ULoggerLocationDataDecoder.JSON_TYPE:
                     return ULoggerLocationDataDecoder.CheckVersion(_jsonVer);
-                case 3:
+                case ULoggerSimIdDataDecoder.JSON_TYPE:
                     return ULoggerSimIdDataDecoder.CheckVersion(_jsonVer);
                 // This case is reached only if _validTypes gains a type that has no case here.
                 default: throw new NotImplementedException();
@@ -64,7 +64,7 @@ namespace DataProcCommon.Converters.ULogger
                 JsonVersion = this._jsonVer
             };
 
-            if (_jsonType == 1)
+            if (_jsonType == ULoggerDataSampleJsonDecoder.JSON_TYPE)
             {
                 // Firmware sending a type 1 version below 7 gets a result value, not an exception.
                 // Versions above 7 that pass CheckVersion throw further down.
@@ -77,12 +77,12 @@ namespace DataProcCommon.Converters.ULogger
                 {
                     var msgCntInBuffer = ULoggerJsonDecoderHelper.ParseInt(jsonArr[4], 0, 99, 4);
                     var datetime = ULoggerJsonDecoderHelper.ParseDatetime(jsonArr[10], 10);
-                    var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[11], -128, 127, 11);
+                    var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[11], sbyte.MinValue, 127, 11);
                     // The timezone is counted in 15-minute steps. -128 means "not set" and leaves
                     // the time unshifted. Example: with a byte of 4, a local time of 12:00 becomes
                     // 11:00.
                     int timezoneInt = timezoneByte * 15;
-                    if (timezoneByte != -128)
+                    if (timezoneByte != sbyte.MinValue)
                     {
                         datetime = datetime.AddMinutes(-1 * timezoneInt);
                     }
@@ -106,7 +106,7 @@ namespace DataProcCommon.Converters.ULogger
                     throw new NotImplementedException();
                 }
             }
-            else if (_jsonType == 3)
+            else if (_jsonType == ULoggerSimIdDataDecoder.JSON_TYPE)
             {
                 // For type 3 the firmware level is read from element 12, not from the JSON
                 // version. Values below 7 get the old-firmware result.
@@ -121,9 +121,9 @@ namespace DataProcCommon.Converters.ULogger
                     // Version 1 of type 3 uses the same fields as type 1 version 7, but at
                     // different indexes (4, 7, 8, 10 and 11).
                     var datetime = ULoggerJsonDecoderHelper.ParseDatetime(jsonArr[7], 7);
-                    var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[8], -128, 127, 8);
+                    var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[8], sbyte.MinValue, 127, 8);
                     int timezoneInt = timezoneByte * 15;
-                    if (timezoneByte != -128)
+                    if (timezoneByte != sbyte.MinValue)
                     {
                         datetime = datetime.AddMinutes(-1 * timezoneInt);
                     }

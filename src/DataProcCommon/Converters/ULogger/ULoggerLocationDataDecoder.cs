@@ -89,11 +89,11 @@ namespace DataProcCommon.Converters.ULogger
             msg.OrderId = ULoggerJsonDecoderHelper.ParseInt(jsonArr[2], 0, 255, 2);
             msg.Sn = ULoggerJsonDecoderHelper.ParseInt(jsonArr[3], 0, 99999999, 3);
             var datetime = ULoggerJsonDecoderHelper.ParseDatetime(jsonArr[4], 4);
-            var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[5], -128, 127, 5);
+            var timezoneByte = ULoggerJsonDecoderHelper.ParseInt(jsonArr[5], sbyte.MinValue, 127, 5);
             // Timezone is stored in minutes, so -128 becomes -1920. Consumers must check
             // IsTimezoneSet before using it.
             msg.Timezone = timezoneByte * 15;
-            msg.IsTimezoneSet = (timezoneByte != -128);
+            msg.IsTimezoneSet = (timezoneByte != sbyte.MinValue);
             if (msg.IsTimezoneSet)
             {
                 datetime = datetime.AddMinutes(-1 * msg.Timezone);

@@ -164,7 +164,7 @@ namespace EvdaBex.Converters.LoraSensor
             decMsgCh.Error = resultShortValue < -32752;//values in range from -32768 to -32753 are treated as errors
             if (decMsgCh.Error)//error
             {
-                decMsgCh.Value = resultShortValue - (-32768) + 1;
+                decMsgCh.Value = resultShortValue - short.MinValue + 1;
             } 
             else//result
             {

@@ -241,7 +241,7 @@ namespace EvdaBex.Converters.Sigfox
             {
                 //The error numbers range is from FFF8-FFFF; the next hex single digit error number is stored in the least significant bits of the (hexadecimal) readout code.
                 //Example = FFF9 = an Error has occurred, and the next digit is “01” (1). “01” could mean the sensor is broken, “02” the battery is empty etc. 
-                decMsgCh.Value = value - -32768 + 1; //error number; +1 for 1-based enumeration
+                decMsgCh.Value = value - short.MinValue + 1; //error number; +1 for 1-based enumeration
             }
             else
                 decMsgCh.Value = (double)value / koef; //value is not an error, compute as temperature           
@@ -418,7 +418,7 @@ namespace EvdaBex.Converters.Sigfox
                     throw new Exception($"{nameof(SigfoxMessageDecoder)}.{nameof(Encode)} Channel chNum({chVal.ChNum}) is analog and error but value out of range 1..16 ({enumValue}).");
                 // Error number n encodes as -32769 + n, the inverse of the decoder: 1
                 // gives 0x8000.
-                smallValue = (short)((-32768 - 1) + enumValue); //first is error value!
+                smallValue = (short)((short.MinValue - 1) + enumValue); //first is error value!
             }
             else
             {
