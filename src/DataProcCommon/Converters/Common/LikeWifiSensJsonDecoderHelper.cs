@@ -371,11 +371,11 @@ namespace DataProcCommon.Converters.Common
 		{
 			value = 0;
 			error = 0;
-			string stringFromToken = ParseStringFromToken(input, 8, 8, tokenName, path: path);
-			if (!Regex.IsMatch(stringFromToken, "^[a-fA-F0-9]{8,8}")) {
-				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.FLOAT_BAD_HEX_FORMAT, tokenName, path, message: "hexfloat string: " + stringFromToken);
+			string hexStr = ParseStringFromToken(input, 8, 8, tokenName, path: path);
+			if (!Regex.IsMatch(hexStr, "^[a-fA-F0-9]{8,8}")) {
+				throw new LikeWifiSensJsonParseException(LikeWifiSensJsonDecoderErrorCodesEnum.FLOAT_BAD_HEX_FORMAT, tokenName, path, message: "hexfloat string: " + hexStr);
 			}
-			return DecodeHexFloat(stringFromToken, out value, out error);
+			return DecodeHexFloat(hexStr, out value, out error);
 		}
 
 
@@ -411,11 +411,11 @@ namespace DataProcCommon.Converters.Common
 
 		public static bool DecodeHexFloat(string hex, out Single value, out byte error)
 		{
-			byte[] array = Hexa.StringToByteArray(hex, false);
+			byte[] bytes = Hexa.StringToByteArray(hex, false);
 			// The hex text gives the bytes in the reverse order of what BytesToFloat reads, so
 			// they are reversed first. For example, "11223344" becomes the bytes 44 33 22 11.
-			Array.Reverse(array);
-			return array.BytesToFloat(out value, out error);
+			Array.Reverse(bytes);
+			return bytes.BytesToFloat(out value, out error);
 		}
 	}
 }

@@ -167,7 +167,7 @@ namespace EvdaBex.Converters.LoraSensor
                 // Fallback order: each kept gateway's time, then its receive time, then the
                 // uplink's received_at, then the message's received_at. The first value passing
                 // IsStoreSafe wins.
-                IEnumerable<DateTime> GetEnumerator()
+                IEnumerable<DateTime> GetCandidateTimes()
                 {
                     foreach (UplinkMessageRxMetadata item in decMsg.UplnkMsgRxList)//gateway time
                     {
@@ -178,7 +178,7 @@ namespace EvdaBex.Converters.LoraSensor
                     yield return msg.received_at.UtcDateTime;//TTN time
                 }
 
-                decMsg.Time = GetEnumerator().Where(x => x.IsStoreSafe()).FirstOrDefault();
+                decMsg.Time = GetCandidateTimes().Where(x => x.IsStoreSafe()).FirstOrDefault();
                 // FirstOrDefault yields default(DateTime) when nothing passes, which marks failure
                 // here.
                 if (decMsg.Time == default(DateTime))

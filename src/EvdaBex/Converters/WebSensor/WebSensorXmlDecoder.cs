@@ -558,7 +558,7 @@ namespace EvdaBex.Converters.WebSensor
 
             //ALSO RELAYS ARE BINARY
             //Hx has always 2
-            var binInputInfo = WebSensorXmlConverter.GetQU("RelayOut");
+            var relayInfo = WebSensorXmlConverter.GetQU("RelayOut");
             // Relay numbers 5 and 6 follow the four analog slots, whether or not the analog
             // channels were present. This keeps relay numbering stable across devices.
             for (var relayNum = 1; relayNum <= 2; relayNum++)
@@ -569,9 +569,9 @@ namespace EvdaBex.Converters.WebSensor
                 var chBinaryRelay = new Model.Message.WebSensorBinaryChannel
                 {
                     Number = 4 + relayNum, //4 + 1-2
-                    Quantity = $"{binInputInfo.Quantity.Name} {relayNum}",
-                    BinDescs0 = binInputInfo.Quantity.BinDesc0,
-                    BinDescs1 = binInputInfo.Quantity.BinDesc1,
+                    Quantity = $"{relayInfo.Quantity.Name} {relayNum}",
+                    BinDescs0 = relayInfo.Quantity.BinDesc0,
+                    BinDescs1 = relayInfo.Quantity.BinDesc1,
                     State = relayState,
                     Alarm1 = false,
                     Alarm2 = false

@@ -206,7 +206,7 @@ namespace EvdaBex.Converters.WebSensor2
         /// Decode main JSON object to WebSensor2Message with pattern V1
         /// </summary>
         /// <param name="msg">Message to store decoded content</param>
-        /// <param name="obj">Source JSON object loaded by Newsoft.JSON</param>
+        /// <param name="obj">Source JSON object loaded by Newtonsoft.Json</param>
         /// <returns>Same<paramref name="msg"/> with fullfield data. It is not clonned object.</returns>
         private static WebSensor2Message ParseVersion1(WebSensor2Message msg, JObject obj)
         {
@@ -342,10 +342,10 @@ namespace EvdaBex.Converters.WebSensor2
                             //Binary value is optional because of Alarm
                             float binaryVal;
                             JArray descArray;
-                            byte analogError;
+                            byte binaryError;
                             // A failed or missing value leaves State false; the error code is read
                             // but not stored for binary channels.
-                            if (LikeWifiSensJsonDecoderHelper.ParseHexFloat(ch, "Val", out binaryVal, out analogError, curObjLabel))
+                            if (LikeWifiSensJsonDecoderHelper.ParseHexFloat(ch, "Val", out binaryVal, out binaryError, curObjLabel))
                             {
                                 // A threshold of 0.5 turns the decoded float into a state without
                                 // an exact equality test, so 1.0 gives true and 0.0 gives false.
