@@ -146,11 +146,6 @@ namespace DataProcCommon.Converters.Common
 		private static readonly string[] DATETIME_FORMATS = { "yyyy-MM-dd'T'HH:mm:ss.FFFFFFFzzz", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF'Z'" };
 
 
-		static LikeWifiSensJsonDecoderHelper()
-		{
-		}
-
-
 		/// <summary>
 		/// Parses the whole document and returns the JsonType field, which must be an int from 0 to
 		/// 255. The parsed object is handed back so the caller does not parse the text twice.

@@ -47,8 +47,7 @@ namespace DataProcCommon.Converters.ULogger
         }
 
         public int ParseSN (string data) {
-            var x = Newtonsoft.Json.JsonConvert.DeserializeObject<JToken>(data);
-            return ParseSN(x);
+            return ParseSN(Newtonsoft.Json.JsonConvert.DeserializeObject<JToken>(data));
         }
 
         public int ParseSN(JToken jsonArr)

@@ -213,7 +213,7 @@ namespace EvdaBex.Converters.Sigfox
                         {
                             // 24-bit big-endian unsigned value, so 01 02 03 gives 66051.
                             int rawVal = (data[iValueOffset] << 16 | data[iValueOffset + 1] << 8 | data[iValueOffset + 2]);
-                            destMsgUpCh.Value = (double)rawVal / (double)inputChSpec.Koef;
+                            destMsgUpCh.Value = (double)rawVal / inputChSpec.Koef;
                             // The raw counter is kept so that a delta against an earlier message
                             // can be computed.
                             if (destChSpec.IsAbsCounter) //store raw value also for channels KIND_DELTA that will be computed afterwards as delta between raw msgs
